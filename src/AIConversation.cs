@@ -98,10 +98,10 @@ public class AIConversation
         public string start_time;         // 人类可读起始时间（perf_counter标准，如 "304787358.906"。）
         public string end_time;           // 人类可读结束时间（perf_counter标准，如 "304787358.906"。）
         /// <summary>
-        /// JsonUtility reads these as int, so a millisecond value above int.MaxValue will not fit.
+        /// long, as real millisecond timestamps do not fit in an int.
         /// </summary>
-        public int start_time_ms;       // 本次文字起始时间戳（Q服务器上的标准时间戳，单位毫秒）
-        public int end_time_ms;         // 本次文字结束时间戳
+        public long start_time_ms;       // 本次文字起始时间戳（Q服务器上的标准时间戳，单位毫秒）
+        public long end_time_ms;         // 本次文字结束时间戳
         public bool end;                // 是否为最后一句
         public string roundid;      // 当前轮次的唯一标识
         public int audio_timestamp; // 音频同步时间戳（单位通常与 start_time 一致，毫秒）
@@ -147,6 +147,18 @@ public class AIConversation
     private const string AI_CONVERSATION_URL = "https://conversation-service.example";
 
     /// <summary>
+    /// The setting AI_CONVERSATION_URL (environment) replaces the constant's address when it is set.
+    /// </summary>
+    private static string ConversationUrl
+    {
+        get
+        {
+            string url = Environment.GetEnvironmentVariable("AI_CONVERSATION_URL");
+            return string.IsNullOrEmpty(url) ? AI_CONVERSATION_URL : url;
+        }
+    }
+
+    /// <summary>
     /// 进入对话
     /// </summary>
     public static IEnumerator StartAIConversation(string requestId, string roomId, string targetUserId, string welcomeMessage, int role,
@@ -183,7 +195,7 @@ public class AIConversation
 
         // JsonUtility serializes every public field, so RoomIdType, Role and the empty
         // ExperimentalParams are always sent.
-        yield return SendRequest(AI_CONVERSATION_URL, JsonUtility.ToJson(requestData), (responseJson) =>
+        yield return SendRequest(ConversationUrl, JsonUtility.ToJson(requestData), (responseJson) =>
         {
             try
             {
@@ -228,7 +240,7 @@ public class AIConversation
             TaskId = taskId
         };
 
-        yield return SendRequest(AI_CONVERSATION_URL, JsonUtility.ToJson(requestData), (responseJson) =>
+        yield return SendRequest(ConversationUrl, JsonUtility.ToJson(requestData), (responseJson) =>
         {
             try
             {

@@ -57,14 +57,13 @@ public class DrawRangeCircle : NetworkBehaviour
             return;
         }
 
-        Transform circlePosition = this.gameObject.transform;
-        // This moves the object itself up 0.5, because circlePosition is its own Transform, not a
-        // copy.
-        circlePosition.position = new Vector3(circlePosition.position.x, this.gameObject.transform.position.y + 0.5f,
-            circlePosition.position.z);
-        Debug.Log("Circle position: " + circlePosition.position.x + " y:" + circlePosition.position.y + " z: " +
-                  circlePosition.position.z);
-        circleGameObj = Instantiate(rangeCirclePrefab, circlePosition.position, Quaternion.identity);
+        // A copy of the position 0.5 above the object; the object itself stays where it is.
+        Vector3 circlePosition = this.gameObject.transform.position;
+        circlePosition = new Vector3(circlePosition.x, this.gameObject.transform.position.y + 0.5f,
+            circlePosition.z);
+        Debug.Log("Circle position: " + circlePosition.x + " y:" + circlePosition.y + " z: " +
+                  circlePosition.z);
+        circleGameObj = Instantiate(rangeCirclePrefab, circlePosition, Quaternion.identity);
         // Rotated 90 degrees about x so a vertical flat prefab lies on the ground.
         circleGameObj.transform.rotation = Quaternion.Euler(90, 0, 0);
         var size = circleGameObj.transform.GetComponent<Renderer>().bounds.size;

@@ -45,7 +45,8 @@ public class LoginSceneUIController : BaseViewController
             });
         }
 
-        
+        // Shows why the last room entry was refused, if it was.
+        showErrorUI(HomeSceneUIController.GetErrcode());
     }
 
     void OnDestroy()
