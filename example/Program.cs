@@ -13,7 +13,8 @@ using UnityEngine.UI;
 
 public static class Program
 {
-    private static float waitUntil;
+    // Commands wait until the start scene has run its first frames and opened the login view.
+    private static float waitUntil = 0.1f;
 
     public static void Main()
     {
@@ -58,6 +59,7 @@ public static class Program
             switch (words[0])
             {
                 case "show":
+                    Console.WriteLine($"screen: fullScreen {Screen.fullScreen}, sleepTimeout {Screen.sleepTimeout}");
                     foreach (GameObject root in words.Length > 1 ? new[] { Find(words[1]) } : EngineHost.ActiveObjects().Where(go => go.transform.parent == null).ToArray())
                     {
                         Show(root.transform, "");
@@ -175,6 +177,10 @@ public static class Program
         if (selectable != null && !selectable.interactable)
         {
             line.Append(" (locked)");
+        }
+        if (go.GetComponent<AudioSource>() is AudioSource audio)
+        {
+            line.Append(audio.isPlaying ? " audio=playing" : " audio=paused");
         }
         if (go.GetComponent<Image>()?.sprite is Sprite sprite)
         {
