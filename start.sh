@@ -8,7 +8,7 @@ dotnet build stubs/AIConversationService/AIConversationService.csproj -nologo -v
 port="${AI_SERVICE_PORT:-18734}"
 dotnet stubs/AIConversationService/bin/Debug/net10.0/AIConversationService.dll 127.0.0.1 "$port" &
 service=$!
-trap 'kill "$service" 2>/dev/null || true' EXIT
+trap 'kill "$service" 2>/dev/null; wait "$service" 2>/dev/null || true' EXIT
 for _ in $(seq 100); do
     (echo > "/dev/tcp/127.0.0.1/$port") 2>/dev/null && break
     sleep 0.1
