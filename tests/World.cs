@@ -13,7 +13,7 @@ using Xunit;
 // Boots the game as the example does, on a fresh engine, GME and user state.
 public static class World
 {
-    public static void Start(string gmePersonUins = null)
+    public static void Start(string gmePersonUins = null, int frames = 2)
     {
         EngineHost.Reset(Path.Combine(Path.GetTempPath(), "voiceroom-tests", Guid.NewGuid().ToString("N")));
         ITMGContext.ResetAll();
@@ -27,7 +27,7 @@ public static class World
         SettingViewScript.configChangedCallback = null;
         EngineHost.RunInitializeOnLoadMethods(typeof(TMGAutoLoader).Assembly);
         Scene.Load();
-        EngineHost.Frames(2);
+        EngineHost.Frames(frames);
     }
 
     // Logs in from the login view and lets the voice room view enter the room.

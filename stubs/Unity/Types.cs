@@ -90,17 +90,18 @@ namespace UnityEngine
             get
             {
                 Matrix4x4 m = Matrix4x4.TRS(Vector3.zero, this, Vector3.one);
-                float deg = 180f / MathF.PI;
-                float ex = MathF.Asin(Math.Clamp(-m.m12, -1f, 1f));
-                float ey = MathF.Atan2(m.m02, m.m22);
-                float ez = MathF.Atan2(m.m10, m.m11);
-                return new Vector3(Degrees(ex * deg), Degrees(ey * deg), Degrees(ez * deg));
+                float cosX = MathF.Sqrt(m.m10 * m.m10 + m.m11 * m.m11);
+                float ex = MathF.Atan2(-m.m12, cosX);
+                // Looking straight up or down, y and z turn about the same axis: all of it goes to y.
+                float ey = cosX < 1e-4f ? MathF.Atan2(-m.m20, m.m00) : MathF.Atan2(m.m02, m.m22);
+                float ez = cosX < 1e-4f ? 0 : MathF.Atan2(m.m10, m.m11);
+                return new Vector3(Degrees(ex), Degrees(ey), Degrees(ez));
             }
         }
 
-        private static float Degrees(float angle)
+        private static float Degrees(float radians)
         {
-            return (angle % 360f + 360f) % 360f;
+            return (radians * 180f / MathF.PI % 360f + 360f) % 360f;
         }
     }
 
