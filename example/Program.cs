@@ -59,7 +59,10 @@ public static class Program
             switch (words[0])
             {
                 case "show":
-                    Console.WriteLine($"screen: fullScreen {Screen.fullScreen}, sleepTimeout {Screen.sleepTimeout}");
+                    if (words.Length == 1)
+                    {
+                        Console.WriteLine($"screen: fullScreen {Screen.fullScreen}, sleepTimeout {Screen.sleepTimeout}");
+                    }
                     foreach (GameObject root in words.Length > 1 ? new[] { Find(words[1]) } : EngineHost.ActiveObjects().Where(go => go.transform.parent == null).ToArray())
                     {
                         Show(root.transform, "");
