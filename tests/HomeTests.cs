@@ -105,6 +105,7 @@ public class HomeTests
 
         Assert.Equal(0, Gme.TeamId);
         Assert.Null(World.Find("HomeSceneUI(Clone)"));
+        Assert.False(Unity.Netcode.NetworkManager.Singleton.IsClient);
         Assert.Equal("", World.Get<Text>("warningLabel").text);
     }
 

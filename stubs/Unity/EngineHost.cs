@@ -30,7 +30,6 @@ namespace UnityEngine
             Resources.Clear();
             Input.SetKeys(new KeyCode[0], KeyCode.None);
             Time.time = 0;
-            Time.frameCount = 0;
             QuitRequested = false;
             Screen.fullScreen = false;
             EventSystem.current.currentSelectedGameObject = null;
@@ -64,7 +63,6 @@ namespace UnityEngine
 
         public static void Frame()
         {
-            Time.frameCount++;
             Time.time += Time.deltaTime;
             List<Coroutine> running = coroutines.ToList();
             List<MonoBehaviour> behaviours = ActiveObjects().SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
@@ -180,7 +178,7 @@ namespace UnityEngine
 
         private static bool Runs(MonoBehaviour behaviour)
         {
-            return Object.Alive(behaviour) && behaviour.gameObject.activeInHierarchy && InScene(behaviour.gameObject);
+            return Object.Alive(behaviour) && behaviour.gameObject.activeInHierarchy;
         }
 
         private static bool InScene(GameObject go)

@@ -206,7 +206,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time;
-        public static int frameCount;
         public const float deltaTime = 1f / 30f;
     }
 
