@@ -2,6 +2,7 @@
 // commands typed on stdin into input, and prints the log and the screen to stdout.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -63,9 +64,10 @@ public static class Program
                     {
                         Console.WriteLine($"screen: fullScreen {Screen.fullScreen}, sleepTimeout {Screen.sleepTimeout}");
                     }
-                    foreach (GameObject root in words.Length > 1 ? new[] { Find(words[1]) } : EngineHost.ActiveObjects().Where(go => go.transform.parent == null).ToArray())
+                    List<GameObject> active = EngineHost.ActiveObjects();
+                    foreach (GameObject root in words.Length > 1 ? new[] { Find(words[1]) } : active.Where(go => go.transform.parent == null).ToArray())
                     {
-                        Show(root.transform, "");
+                        Show(root.transform, "", active);
                     }
                     break;
                 case "type":
@@ -152,7 +154,7 @@ public static class Program
     }
 
     // One line for each active object, with its UI state.
-    private static void Show(Transform transform, string indent)
+    private static void Show(Transform transform, string indent, List<GameObject> active)
     {
         GameObject go = transform.gameObject;
         StringBuilder line = new StringBuilder(indent + go.name);
@@ -194,9 +196,9 @@ public static class Program
             line.Append($" at {transform.position}");
         }
         Console.WriteLine(line);
-        foreach (GameObject child in EngineHost.ActiveObjects().Where(candidate => candidate.transform.parent == transform))
+        foreach (GameObject child in active.Where(candidate => candidate.transform.parent == transform))
         {
-            Show(child.transform, indent + "  ");
+            Show(child.transform, indent + "  ", active);
         }
     }
 }
