@@ -141,6 +141,7 @@ public static class Scene
         AddToggles(panel, "btn_Range_sound_on", "btn_Range_sound_off", true);
         AddToggles(panel, "btn_3D_sound_on", "btn_3D_sound_off", true);
         AddToggles(panel, "change_voice_on", "change_voice_off", false);
+        AddToggles(panel, "btn_ai_range_on", "btn_ai_range_off", true);
         ToggleGroup scenes = Child(panel, "AIScenes").AddComponent<ToggleGroup>();
         scenes.allowSwitchOff = true;
         foreach (string name in new[] { "btn_ai_scene_libai", "btn_ai_scene_daji", "btn_ai_scene_shenqi" })

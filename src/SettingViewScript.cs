@@ -35,6 +35,7 @@ public class SettingViewScript : MonoBehaviour
     private Toggle[] change_voice;
     private Toggle[] range_voice;
     private Toggle[] backGroundMusic;
+    private Toggle[] ai_range;
     /// <summary>
     /// Starts true, so switching range voice on does nothing until it has been switched off once.
     /// </summary>
@@ -166,6 +167,21 @@ public class SettingViewScript : MonoBehaviour
             refreshToggleColor(change_voice[0]);
             refreshToggleColor(change_voice[1]);
             changeVoice_ToggleOnValueChanged(isOn);
+        });
+        // AI range circle on/off
+        ai_range = new Toggle[2];
+        ai_range[0] = GameObject.Find("btn_ai_range_on").GetComponent<Toggle>();
+        ai_range[1] = GameObject.Find("btn_ai_range_off").GetComponent<Toggle>();
+        refreshToggleColor(ai_range[0]);
+        refreshToggleColor(ai_range[1]);
+        ai_range[0].onValueChanged.AddListener(isOn =>
+        {
+            refreshToggleColor(ai_range[0]);
+            refreshToggleColor(ai_range[1]);
+            if (configChangedCallback != null)
+            {
+                configChangedCallback(GMEConfigType.ShowAiRage, isOn);
+            }
         });
         //体验人员设置
         if (ThirdPersonController.IsGmePersonUin(UserConfig.GetUserID()))

@@ -66,9 +66,15 @@ public class NetworkTests
         npc.transform.position = new Vector3(1, 0, 2);
         EngineHost.Frame();
         Assert.Equal(1, circle.transform.position.x);
-        SettingViewScript.configChangedCallback(GMEConfigType.ShowAiRage, false);
+        World.Login("10001");
+        World.Click("Btn_Setting");
+        EngineHost.Frame();
+        World.Click("btn_ai_range_off");
         EngineHost.Frame();
         Assert.False(circle.activeSelf);
+        World.Click("btn_ai_range_on");
+        EngineHost.Frame();
+        Assert.True(circle.activeSelf);
 
         Object.Destroy(npc);
         EngineHost.Frame();
