@@ -25,6 +25,7 @@ public class DrawRangeCircle : NetworkBehaviour
 
     public override void OnDestroy()
     {
+        base.OnDestroy();
         SettingViewScript.configChangedCallback -= HandleConfigChanged;
         if (circleGameObj != null)
         {

@@ -64,8 +64,12 @@ public class GMEAiNpcController : NetworkBehaviour
 
     public override void OnDestroy()
     {
+        base.OnDestroy();
         if (subGMEContext != null)
         {
+            // The room exit completes only after the handlers below are gone, so a running AI
+            // task is stopped here.
+            StopAIConversation();
             subGMEContext.ExitRoom();
             subGMEContext.OnEnterRoomCompleteEvent -= OnEnterRoomComplete;
             subGMEContext.OnExitRoomCompleteEvent -= OnExitRoomComplete;
@@ -160,7 +164,10 @@ public class GMEAiNpcController : NetworkBehaviour
     void OnEnterTargetArea()
     {
         Debug.Log("OnEnterTargetArea");
-        AINpcChatView.SetActive(true);
+        if (AINpcChatView != null)
+        {
+            AINpcChatView.SetActive(true);
+        }
         if (subGMEContext != null)
         {
             GME.ITMGRoomType roomType = UserConfig.GetRoomType();
@@ -182,7 +189,10 @@ public class GMEAiNpcController : NetworkBehaviour
     void OnExitTargetArea()
     {
         Debug.Log("OnExitTargetArea");
-        AINpcChatView.SetActive(false);
+        if (AINpcChatView != null)
+        {
+            AINpcChatView.SetActive(false);
+        }
         if (subGMEContext != null)
         {
             Debug.Log("Call ExitRoom");
@@ -251,8 +261,8 @@ public class GMEAiNpcController : NetworkBehaviour
     void OnExitRoomComplete()
     {
         Debug.Log($"OnExitRoomComplete");
-        // The AI task is stopped only after the room exit completes, and StopAIConversation does
-        // nothing unless the status is Running.
+        // The AI task is stopped after the room exit completes; StopAIConversation does nothing
+        // unless the status is Running, and a start still pending stops when it succeeds.
         StopAIConversation();
     }
 
@@ -376,6 +386,11 @@ public class GMEAiNpcController : NetworkBehaviour
                 SetAIConversationStatus(AIConversation.AIConversationStatus.Running);
                 aiConversationTaskId = taskId;
                 Debug.Log("对话启动成功，TaskID: " + taskId);
+                // The player left the area while the start was pending, so the task stops now.
+                if (!isInsideTargetArea)
+                {
+                    StopAIConversation();
+                }
             },
             (code, message) =>
             {

@@ -19,7 +19,8 @@ public class PlayerNetworkManager : MonoBehaviour
                 NetworkManager.Singleton.Shutdown();
             }
             var flag = NetworkManager.Singleton.StartClient();
-            // Subscribed on every connect; OnDestroy does not remove the handler.
+            // Subscribed once however often this connects; OnDestroy removes the handler.
+            NetworkManager.Singleton.OnClientDisconnectCallback -= OnClientDisconnectCallback;
             NetworkManager.Singleton.OnClientDisconnectCallback += OnClientDisconnectCallback;
             // A failed start only leaves the view when someone has subscribed to quit.
             if (!flag && OnQuitGameCallback != null)
@@ -44,6 +45,7 @@ public class PlayerNetworkManager : MonoBehaviour
     {
         if (NetworkManager.Singleton != null)
         {
+            NetworkManager.Singleton.OnClientDisconnectCallback -= OnClientDisconnectCallback;
             NetworkManager.Singleton.Shutdown();
         }
     }

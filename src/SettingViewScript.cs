@@ -352,10 +352,14 @@ public class SettingViewScript : MonoBehaviour
         }
         else
         {
-            // Off means a very large receive range, with 3D audio still limited to 500. The result
-            // of the first call is overwritten, so only the spatializer call decides success.
+            // Off means a very large receive range, with 3D audio still limited to 500. Both calls
+            // are made, and the first failure decides.
             int error = ITMGContext.GetInstance().GetRoom().UpdateAudioRecvRange(500000);
-            error = ITMGContext.GetInstance().GetRoom().UpdateSpatializerRecvRange(500);
+            int spatializerError = ITMGContext.GetInstance().GetRoom().UpdateSpatializerRecvRange(500);
+            if (error == QAVError.OK)
+            {
+                error = spatializerError;
+            }
 
             if (error != QAVError.OK)
             {

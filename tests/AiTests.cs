@@ -158,6 +158,39 @@ public class AiTests : IDisposable
     }
 
     [Fact]
+    public void TheConversationStopsWhenThePlayerLeavesBeforeItStartsOrIsDespawned()
+    {
+        World.Start();
+        World.Login("10001");
+        Transform player = NetworkManager.Singleton.LocalPlayer.transform;
+        player.position = new Vector3(20, 0, 10);
+        EngineHost.Frame();
+        player.position = Vector3.zero;
+        EngineHost.Frame();
+        World.RunUntil(() => log.ToString().Contains("StopAIConversationForDemo ok"));
+
+        log.GetStringBuilder().Clear();
+        player.position = new Vector3(20, 0, 10);
+        World.RunUntil(() => log.ToString().Contains("对话启动成功"));
+        NetworkManager.Singleton.DisconnectByServer();
+        World.RunUntil(() => log.ToString().Contains("StopAIConversationForDemo ok"));
+    }
+
+    [Fact]
+    public void WithoutTheChatPanelTheAiRoomIsStillEntered()
+    {
+        World.Start();
+        World.Get<InputField>("userIDInputField").text = "10001";
+        World.Click("joinRoomBtn");
+        World.Find("Panel_AI_Chat").SetActive(false);
+        EngineHost.Frames(3);
+
+        NetworkManager.Singleton.LocalPlayer.transform.position = new Vector3(20, 0, 10);
+        EngineHost.Frames(2);
+        Assert.StartsWith("AI_NPC_10001_", Sub.RoomId);
+    }
+
+    [Fact]
     public void AFailedStopIsLogged()
     {
         EnterArea();

@@ -1,3 +1,4 @@
+using System.Reflection;
 using GME;
 using Unity.Netcode;
 using UnityEngine;
@@ -22,6 +23,11 @@ public class NetworkTests
         Assert.NotNull(World.Find("LoginSceneUI(Clone)"));
         Assert.False(NetworkManager.Singleton.IsClient);
         Assert.True(player == null);
+
+        // Only the new view's manager is left listening for disconnects.
+        World.Login("10001");
+        System.Delegate handlers = (System.Delegate)typeof(NetworkManager).GetField("OnClientDisconnectCallback", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(NetworkManager.Singleton);
+        Assert.Single(handlers.GetInvocationList());
     }
 
     [Fact]
