@@ -70,7 +70,7 @@ public class DrawRangeCircle : NetworkBehaviour
         var size = circleGameObj.transform.GetComponent<Renderer>().bounds.size;
         // Scales the prefab so its width matches twice circleRadius: radius 5 on a 10-unit-wide
         // prefab gives 1, plus 0.32 gives 1.32.
-        float scaleValue = (float)(circleRadius / size.x) * 2;
+        float scaleValue = circleRadius / size.x * 2;
         scaleValue = scaleValue + 0.32f;
         Debug.Log("Circle scale: " + scaleValue);
         circleGameObj.transform.localScale = new Vector3(scaleValue, scaleValue, scaleValue);

@@ -13,7 +13,7 @@ public class HomeSceneScript : MonoBehaviour
         // Instantiate throws.
         UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/LoginSceneUI"));
         // 禁止设备休眠
-        Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
     }
 
     void OnDestroy()

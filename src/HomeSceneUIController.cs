@@ -521,6 +521,6 @@ public class HomeSceneUIController : MonoBehaviour
 
 
         // The toast destroys itself 3 seconds after it appears.
-        Destroy(mToastObject, (3));
+        Destroy(mToastObject, 3);
     }
 }

@@ -219,9 +219,8 @@ public class SettingViewScript : MonoBehaviour
             //设置默认值
             changevoice_te.value = 0;
             GameObject.Find("VoiceTypeDropdown").GetComponent<Dropdown>().onValueChanged.AddListener(delegate (int value) {
-                int ret = 0;
                 // Index 0 is the original voice. A failing result is only printed.
-                ret = ITMGContext.GetInstance().GetAudioEffectCtrl().SetVoiceType((ITMG_VOICE_TYPE)value);
+                int ret = ITMGContext.GetInstance().GetAudioEffectCtrl().SetVoiceType((ITMG_VOICE_TYPE)value);
                 print("voice type: " + value + " ret: " + ret);
             });
         }
