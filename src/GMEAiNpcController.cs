@@ -218,14 +218,14 @@ public class GMEAiNpcController : NetworkBehaviour
         }
     }
 
-    private void UpateAIChatContent(string statusText)
+    private void UpateAIChatContent(string contentText)
     {
         if (AINpcChatView != null)
         {
             var aiChatViewContoller = AINpcChatView.GetComponent<AIChatViewController>();
             if (aiChatViewContoller != null)
             {
-                aiChatViewContoller.UpdateContentText(statusText);
+                aiChatViewContoller.UpdateContentText(contentText);
             }
         }
     }
@@ -290,8 +290,8 @@ public class GMEAiNpcController : NetworkBehaviour
                 {
                     var conversationMessage =
                         JsonUtility.FromJson<AIConversation.SubtitleMessageData>(parsedMessage.content);
-                    string japaneseText = conversationMessage.payload.text;
-                    UpateAIChatContent(japaneseText);
+                    string subtitleText = conversationMessage.payload.text;
+                    UpateAIChatContent(subtitleText);
                 }
             }
         }

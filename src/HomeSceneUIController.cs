@@ -459,8 +459,8 @@ public class HomeSceneUIController : MonoBehaviour
     long GetCurrentTimeMS()
     {
         long ticks = System.DateTime.Now.Ticks;
-        DateTime unityStartTime = new DateTime(1970, 01, 01, 0, 0, 0, 0);
-        return (ticks - unityStartTime.Ticks) / 10000;
+        DateTime unixStartTime = new DateTime(1970, 01, 01, 0, 0, 0, 0);
+        return (ticks - unixStartTime.Ticks) / 10000;
     }
     /// <summary>
     /// 显示流程提示UI

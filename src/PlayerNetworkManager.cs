@@ -18,12 +18,12 @@ public class PlayerNetworkManager : MonoBehaviour
             {
                 NetworkManager.Singleton.Shutdown();
             }
-            var flag = NetworkManager.Singleton.StartClient();
+            var clientStarted = NetworkManager.Singleton.StartClient();
             // Subscribed once however often this connects; OnDestroy removes the handler.
             NetworkManager.Singleton.OnClientDisconnectCallback -= OnClientDisconnectCallback;
             NetworkManager.Singleton.OnClientDisconnectCallback += OnClientDisconnectCallback;
             // A failed start only leaves the view when someone has subscribed to quit.
-            if (!flag && OnQuitGameCallback != null)
+            if (!clientStarted && OnQuitGameCallback != null)
             {
                 NetworkManager.Singleton.Shutdown();
                 OnQuitGameCallback();
